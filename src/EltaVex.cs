@@ -5,7 +5,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools.Ribbon;
 using System.Windows.Forms;
 using System.Net.Http;
-using Templates;
 using EltaVex.Properties;
 
 namespace EltaVex
@@ -29,6 +28,46 @@ namespace EltaVex
         internal RibbonGroup groupAbout;
         internal RibbonGroup groupDB;
         internal RibbonBox box2;
+        internal RibbonButton btnDB;
+        internal RibbonButton kqmd;
+        internal RibbonSplitButton sBtnZcd;
+        internal RibbonButton btnDownloadERA5;
+        internal RibbonButton btnERA5;
+        internal RibbonMenu menuTable;
+        internal RibbonButton btnYear;
+        internal RibbonButton btnDay;
+        internal RibbonButton btnZft;
+        internal RibbonButton btnRose;
+        internal RibbonButton btnWeibull;
+        internal RibbonButton btnMaxWind;
+        internal RibbonButton btnFcfdl;
+        internal RibbonSplitButton sbtnFjfdl;
+        internal RibbonButton btnSelctwtg;
+        internal RibbonButton inputwtg;
+        internal RibbonButton btnZcsl;
+        internal RibbonButton btnZljj;
+        internal RibbonButton btnFzxb;
+        internal RibbonButton btnZcfp;
+        internal RibbonButton btnHlfp;
+        internal RibbonSplitButton sBtnGfdl;
+        internal RibbonButton btnXtxl;
+        internal RibbonButton btnCndl;
+        internal RibbonButton btnDydl;
+        internal RibbonButton btn10kVDL;
+        internal RibbonButton btn35kVDL;
+        internal RibbonSplitButton sbtnJdxl;
+        internal RibbonButton btnJdxl;
+        internal RibbonButton btnDldl;
+        internal RibbonButton btnRwd;
+        internal RibbonButton btnCTrl;
+        internal RibbonButton btnJcdy;
+        internal RibbonButton btn接地电阻;
+        internal RibbonButton btnJdb;
+        internal RibbonButton btnZuoBiaoZH;
+        internal RibbonButton btnCGCS2000;
+        internal RibbonButton btnClose;
+        internal RibbonButton btnClean;
+        internal RibbonButton btnAct;
 
         public ETRibbon()
             : base(Globals.Factory.GetRibbonFactory())

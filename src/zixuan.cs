@@ -19,6 +19,7 @@ namespace EltaVex
                 if (ws.Range["A1"].Value?.ToString() != "累年风速年际变化")
                 {
                     TemplateHelper.CopyTemplateSheet("中尺度");
+                    ws = Globals.ThisAddIn.Application.ActiveSheet as Microsoft.Office.Interop.Excel.Worksheet;
                 }
 
                 string txtPath = SelectTxtFile();

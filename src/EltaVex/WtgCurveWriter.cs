@@ -28,6 +28,7 @@ namespace EltaVex
                     if (ws.Range["B2"].Value?.ToString() != "风机型号")
                     {
                         TemplateHelper.CopyTemplateSheet("风机发电量");
+                        ws = (Excel.Worksheet)app.ActiveSheet;
                     }
                 }
 

@@ -22,7 +22,7 @@ namespace EltaVex
         /// <remarks>
         /// <para>单个工作表出错时被吞掉，不影响其余工作表。</para>
         /// </remarks>
-        public static void HideAllTemplateSheetsExcept(Workbook wb, System.Collections.Generic.List<string> templateNames, string showSheet)
+        public static void HideAllTemplateSheetsExcept(Workbook wb, System.Collections.Generic.List<string> templateNames, string showSheet = null)
         {
             if (wb == null || templateNames == null || templateNames.Count == 0) return;
             foreach (Worksheet ws in wb.Worksheets)

@@ -35,6 +35,13 @@ namespace EltaVex
         //  外部调用接口
         // =============================================================
 
+        /// <summary>注册工作表事件（ThisAddIn_Startup 调用）</summary>
+        public static void Register(ExcelInterop.Application app)
+        {
+            app.SheetActivate += App_SheetActivate;
+            app.SheetChange += App_SheetChange;
+        }
+
         public static void MarkCacheDirty()
         {
             _cacheDirty = true;

@@ -3,7 +3,6 @@ using System;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using 极速工具箱;
 
 namespace EltaVex
 {
@@ -11,7 +10,7 @@ namespace EltaVex
     {
         public static void ImportWTG()
         {
-            Microsoft.Office.Interop.Excel.Application app = 极速工具箱.Globals.ThisAddIn.Application;
+            Microsoft.Office.Interop.Excel.Application app = Globals.ThisAddIn.Application;
             bool oldScreenUpdating = app.ScreenUpdating;
             try
             {
@@ -21,6 +20,7 @@ namespace EltaVex
                 if (ws.Range["B2"].Value?.ToString() != "风机型号")
                 {
                     TemplateHelper.CopyTemplateSheet("风机发电量");
+                    ws = app.ActiveSheet;
                 }   
 
                 var dlg = new System.Windows.Forms.OpenFileDialog

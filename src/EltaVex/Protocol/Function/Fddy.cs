@@ -14,6 +14,13 @@ namespace EltaVex
         private static int _lastCol = 0;
         private static bool _isEnabled = false;
 
+        /// <summary>注册工作表事件（ThisAddIn_Startup 调用）</summary>
+        public static void Register(Application app)
+        {
+            app.SheetActivate += App_SheetActivate;
+            app.SheetSelectionChange += App_SheetSelectionChange;
+        }
+
         private static void App_SheetActivate(object sh)
         {
             Worksheet ws = sh as Worksheet;
