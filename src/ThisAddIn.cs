@@ -11,7 +11,7 @@ namespace EltaVex
             Fddy.Register(Application);
 
             // 本地风机数据库（缺失时按内置结构创建）
-            //x
+            DbHelper.CreateDbIfMissing();
 
             // 授权心跳
             LicenseHelper.StartHeartbeat();

@@ -31,11 +31,16 @@ namespace EltaVex.Tests
             host._addIn = new ThisAddIn(new Microsoft.Office.Tools.Excel.ApplicationFactory(), host.App);
             host._addIn.Initialize();
             host._addIn.FinishInitialization();
+            // 测试线程没有消息循环：Load 时不提供同步上下文，心跳完成后不投递公告/强制更新检查
+            // （CheckAnnouncementsAndForceUpdate 引用 WPF 窗口，Mono 下无法运行）
+            var ctx = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             foreach (var ribbon in host._addIn.CreateRibbonObjects())
             {
                 ribbon.PerformLoad();
                 host.Ribbon = host.Ribbon ?? ribbon as ETRibbon;
             }
+            SynchronizationContext.SetSynchronizationContext(ctx);
             return host;
         }
 

@@ -365,7 +365,6 @@ namespace EltaVex.Tests
             Assert.Equal("新增类型", V(ws, "H3"));
 
             ws.Range["H3"].Select();   // 新增：复制 G 列插入其前，清空输入行
-            foreach (var r in new[]{1,3,4,6,8,14}) Console.Error.WriteLine("DBG " + r + ": " + string.Join("|", Enumerable.Range(4, 7).Select(c => Convert.ToString(ws.Cells[r, c].Value))));
             Assert.Equal("方阵类型", V(ws, "G3"));
             Assert.Equal("方阵类型", V(ws, "H3"));
             Assert.Null(V(ws, "G4"));

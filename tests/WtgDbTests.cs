@@ -24,7 +24,7 @@ namespace EltaVex.Tests
         #region 辅助
 
         /// <summary>WAsP .wtg：每个空气密度一个 PerformanceTable，功率为 (风速−2)×密度×100 kW，推力系数 0.9−风速/100</summary>
-        internal static string Wtg(string model, params double[] densities)
+        private static string Wtg(string model, params double[] densities)
         {
             var sb = new StringBuilder();
             sb.Append($"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<WindTurbineGenerator Description=\"{model}\" RotorDiameter=\"140\" RatedPower=\"3.6E+6\">\n");
