@@ -81,6 +81,9 @@ namespace EltaVex.Tests
 
         internal static Task<bool> AnswerOpenFileDialog(string fileName)
         {
+            // Mono 的文件对话框从 ~/.mono/mwf_config 记住的上次目录打开，该目录已删除时先弹错误框：改为文件所在目录
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig")?.GetMethod("SetValue")
+                ?.Invoke(null, new object[] { "FileDialog", "LastFolder", System.IO.Path.GetDirectoryName(fileName) });
             var tcs = new TaskCompletionSource<bool>();
             Enqueue(new Answer { Result = DialogResult.OK, FileName = fileName, Done = f => tcs.TrySetResult(f != null) });
             return tcs.Task;
