@@ -177,7 +177,7 @@ namespace EltaVex
             if (!allYears.Any()) return;
             int maxYear = allYears.Last();
 
-            var years30 = allYears.Take(30).ToList();
+            var years30 = allYears.Where(y => y > maxYear - 30).ToList();
             var years20 = allYears.Where(y => y > maxYear - 20).ToList();
             var years10 = allYears.Where(y => y > maxYear - 10).ToList();
             var years5 = allYears.Where(y => y > maxYear - 5).ToList();

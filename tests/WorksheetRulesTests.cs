@@ -56,6 +56,28 @@ namespace EltaVex.Tests
         }
 
         [Fact]
+        public void 导入ERA5数据_超过30年时逐月四个时段都取最近的年份()
+        {
+            // 1990~2024 共 35 年，每年风速 = 年份 - 1989（1~35）
+            var sb = new StringBuilder("Date/time\tDirection_100m [°]\tSpeed_100m [m/s]\n");
+            for (int y = 1990; y <= 2024; y++)
+                sb.Append($"{y}-01-15 12:00:00\t90\t{y - 1989}\n");
+            string path = Path.Combine(Path.GetTempPath(), "era5_35y_" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, sb.ToString(), Encoding.UTF8);
+            try
+            {
+                var dlg = AddInHost.AnswerOpenFileDialog(path);
+                new ERA5().ProcessMesoData();
+                Assert.True(dlg.Result);
+                Assert.Equal(20.5, V(Active, "L3"));   // 近 30 年：1995~2024
+                Assert.Equal(25.5, V(Active, "L4"));   // 近 20 年
+                Assert.Equal(30.5, V(Active, "L5"));   // 近 10 年
+                Assert.Equal(33.0, V(Active, "L6"));   // 近 5 年
+            }
+            finally { File.Delete(path); }
+        }
+
+        [Fact]
         public void 生成线路列表_拓扑缩短后重算_旧行清除_关联设备沿链传递()
         {
             _host.Ribbon.sbtnJdxl.PerformClick();
