@@ -51,7 +51,8 @@ namespace ExcelHost
             _grid.CellValuePushed += (s, e) => Guard(() => Sheet.Cells[e.RowIndex + 1, e.ColumnIndex + 1].Value = e.Value?.ToString() ?? "");
             _grid.RowPostPaint += (s, e) => TextRenderer.DrawText(e.Graphics, (e.RowIndex + 1).ToString(), _grid.Font,
                 new Point(e.RowBounds.Left + 8, e.RowBounds.Top + 4), SystemColors.ControlText);
-            _grid.SelectionChanged += (s, e) => SelectFromGrid();
+            // 网格点击时选区会经过中间状态（新旧单元格同时选中）：等选区稳定后再交给替身，与 Excel 一次点击一次事件相同
+            _grid.SelectionChanged += (s, e) => BeginInvoke(new Action(SelectFromGrid));
             _sheets.SelectedIndexChanged += (s, e) =>
             {
                 if (_syncing || _sheets.SelectedItem == null) return;
