@@ -21,6 +21,16 @@ namespace EltaVex.Tests
             Assert.Equal(121.5, lon, 7);
         }
 
+        [Theory]
+        [InlineData("116°24′36″", 116.41)]
+        [InlineData("40°0'0\"", 40)]
+        [InlineData("-33°30′00″", -33.5)]
+        [InlineData("-0°30′0″", -0.5)]
+        public void 度分秒_负度数的符号作用于整个值(string dms, double expected)
+        {
+            Assert.Equal(expected, GaussConverter.FromDms(dms), 9);
+        }
+
         [Fact]
         public void CGCS2000_自动3度带_带号在东坐标前_反算回原经纬度()
         {

@@ -230,7 +230,8 @@ namespace EltaVex
 				double min = mIdx > dIdx ? double.Parse(dms.Substring(dIdx + 1, mIdx - dIdx - 1)) : 0;
 				double sec = sIdx > mIdx ? double.Parse(dms.Substring(mIdx + 1, sIdx - mIdx - 1)) : 0;
 
-				return deg + min / 60.0 + sec / 3600.0;
+				double sign = dms.StartsWith("-") ? -1.0 : 1.0;
+				return sign * (Math.Abs(deg) + min / 60.0 + sec / 3600.0);
 			}
 			catch
 			{
