@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace EltaVex.Tests
@@ -19,6 +20,13 @@ namespace EltaVex.Tests
             var (lat, lon) = GaussConverter.ReversePlain(east, north, ellipsoid, 120);
             Assert.Equal(30, lat, 7);
             Assert.Equal(121.5, lon, 7);
+
+            // 带号加在东坐标前：正算结果交给反算，回到原带号与经纬度
+            var (bx, by, zone, _) = GaussConverter.Forward(30, 121.5, ellipsoid, 120);
+            Assert.Equal(40e6 + east, bx, 2);
+            Assert.Equal(north, by, 2);
+            var (rlat, rlon, rzone, _) = GaussConverter.Reverse(bx, by, ellipsoid);
+            Assert.Equal((40, 30.0, 121.5), (rzone, Math.Round(rlat, 7), Math.Round(rlon, 7)));
         }
 
         [Theory]

@@ -129,10 +129,15 @@ namespace EltaVex.Tests
             var ws = Active;
             ws.Range["A1"].Value = "120°14′25″";
             ws.Range["A2"].Value = 30.5;
-            ws.Range["A1:A2"].Select();
+            ws.Range["A3"].Value = 30.99999999;      // 秒数显示为 60.0000 时进位到分、度
+            ws.Range["A4"].Value = 116.391234567;    // 按存储值转换，不按显示的两位小数
+            ws.Range["A4"].NumberFormat = "0.00";
+            ws.Range["A1:A4"].Select();
             Ribbon.btnZuoBiaoZH.PerformClick();
             Assert.Equal(120 + 14 / 60.0 + 25 / 3600.0, D(ws, "A1"), 8);
             Assert.Equal("30°30′0.0000″", V(ws, "A2"));
+            Assert.Equal("31°0′0.0000″", V(ws, "A3"));
+            Assert.Equal("116°23′28.4444″", V(ws, "A4"));
 
             ws.Range["B1"].Value = "东经120度";
             ws.Range["B1"].Select();
@@ -382,6 +387,12 @@ namespace EltaVex.Tests
             Assert.Null(V(ws, "H3"));
             Assert.Null(V(ws, "G1"));
             Assert.Equal("方阵类型", V(ws, "G3"));
+
+            ws.Protect();              // 受保护的表上插入列失败：事件、计算方式与屏幕刷新仍须恢复
+            ws.Range["G3"].Select();
+            ws.Range["H3"].Select();
+            Assert.True(App.EnableEvents && App.ScreenUpdating);
+            Assert.Equal(Excel.XlCalculation.xlCalculationAutomatic, App.Calculation);
         }
 
         #endregion

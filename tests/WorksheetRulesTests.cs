@@ -132,7 +132,10 @@ namespace EltaVex.Tests
             Assert.Null(V(ws, "G1"));
             Assert.Null(V(ws, "H3"));
 
-            user.Activate();
+            ws.Range["G3"].Select();
+            user.Activate();           // 切换到他表时清除本表的按钮
+            Assert.Null(V(ws, "G1"));
+            Assert.Null(V(ws, "H3"));
             user.Range["H14"].Value = "直流侧容量";
             user.Range["G3"].Select();
             Assert.Null(V(user, "G1"));

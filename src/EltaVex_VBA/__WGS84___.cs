@@ -21,7 +21,8 @@ namespace EltaVex
 
             foreach (Range cell in range)
             {
-                string text = (cell.Text ?? string.Empty).Trim();
+                // 数值按存储值转换（显示文本可能按数字格式舍入）
+                string text = (cell.Value is double v ? v.ToString("R", CultureInfo.InvariantCulture) : (string)(cell.Text ?? string.Empty)).Trim();
 
                 if (!string.IsNullOrEmpty(text))
                 {
@@ -104,7 +105,9 @@ namespace EltaVex
             double degree = Math.Floor(absValue);
             double minuteDecimal = (absValue - degree) * 60;
             double minute = Math.Floor(minuteDecimal);
-            double second = (minuteDecimal - minute) * 60;
+            double second = Math.Round((minuteDecimal - minute) * 60, 4);   // 按显示的4位小数取整，满60进位
+            if (second >= 60) { second = 0; minute++; }
+            if (minute >= 60) { minute = 0; degree++; }
 
             return $"{sign}{degree}°{minute}′{second:F4}″";
         }

@@ -99,7 +99,7 @@ namespace EltaVex
 
 		/// <summary>
 		/// 高斯正算：大地坐标（经纬度）→ 高斯平面坐标（x,y）
-		/// <para>返回的x为北坐标加带号前缀（带号 × 10⁶），y为东坐标（含东加常数）</para>
+		/// <para>返回的x为东坐标（含东加常数）加带号前缀（带号 × 10⁶），y为北坐标</para>
 		/// </summary>
 		/// <param name="lat">纬度（度），北纬为正</param>
 		/// <param name="lon">经度（度），东经为正</param>
@@ -122,8 +122,8 @@ namespace EltaVex
 			int nativeZone6d = (int)Math.Round((centralMeridian + 3.0) / 6.0);
 			int zoneNumber = centralMeridian == nativeZone3d * 3.0 ? nativeZone3d : nativeZone6d;
 
-			double x = zoneNumber * 1000000.0 + Y;
-			double y = X;
+			double x = zoneNumber * 1000000.0 + X;
+			double y = Y;
 
 			return (x, y, zoneNumber, centralMeridian);
 		}

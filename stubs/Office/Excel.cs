@@ -28,6 +28,7 @@ namespace Microsoft.Office.Interop.Excel
     public enum XlDVAlertStyle { xlValidAlertStop = 1 }
 
     public delegate void AppEvents_SheetActivateEventHandler(object Sh);
+    public delegate void AppEvents_SheetDeactivateEventHandler(object Sh);
     public delegate void AppEvents_SheetChangeEventHandler(object Sh, Range Target);
     public delegate void AppEvents_SheetSelectionChangeEventHandler(object Sh, Range Target);
     #endregion
@@ -68,6 +69,7 @@ namespace Microsoft.Office.Interop.Excel
         public int Hwnd { get; set; }
 
         public event AppEvents_SheetActivateEventHandler SheetActivate;
+        public event AppEvents_SheetDeactivateEventHandler SheetDeactivate;
         public event AppEvents_SheetChangeEventHandler SheetChange;
         public event AppEvents_SheetSelectionChangeEventHandler SheetSelectionChange;
         /// <summary>Quit 被调用（宿主据此关闭）</summary>
@@ -83,6 +85,7 @@ namespace Microsoft.Office.Interop.Excel
         internal Range Clipboard;
 
         internal void RaiseSheetActivate(Worksheet ws) { if (EnableEvents) SheetActivate?.Invoke(ws); }
+        internal void RaiseSheetDeactivate(Worksheet ws) { if (EnableEvents && ws != null) SheetDeactivate?.Invoke(ws); }
         internal void RaiseSheetChange(Range target) { if (EnableEvents) SheetChange?.Invoke(target.Worksheet, target); }
         internal void RaiseSelectionChange(Range target) { if (EnableEvents) SheetSelectionChange?.Invoke(target.Worksheet, target); }
 
@@ -162,6 +165,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>活动表被隐藏或删除时，激活其后（或其前）的可见表</summary>
         internal void ActivateNext(Worksheet from)
         {
+            if (Application.ActiveWorkbook == this) Application.RaiseSheetDeactivate(from);
             int i = Worksheets.List.IndexOf(from);
             var next = Worksheets.List.Skip(i + 1).Concat(Worksheets.List.Take(i).Reverse())
                 .FirstOrDefault(s => s.Visible == XlSheetVisibility.xlSheetVisible);
@@ -272,6 +276,7 @@ namespace Microsoft.Office.Interop.Excel
         public void Activate()
         {
             if (Application.ActiveWorkbook == Parent && Parent.ActiveSheet == this) return;
+            if (Application.ActiveWorkbook == Parent) Application.RaiseSheetDeactivate(Parent.ActiveSheet);
             Application.ActiveWorkbook = Parent;
             Parent.ActiveSheet = this;
             Application.RaiseSheetActivate(this);
@@ -562,6 +567,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>整列插入：本列起右移；剪贴板有复制的列时插入其内容（公式中相对引用随位置平移）</summary>
         public object Insert(object Shift = null, object CopyOrigin = null)
         {
+            if (Worksheet.ProtectContents) throw new COMException("Range 类的 Insert 方法无效（工作表受保护）");
             Worksheet.ShiftColumns(A.C1, A.Cols);
             var clip = Application.Clipboard;
             if (clip != null && Application.CutCopyMode == XlCutCopyMode.xlCopy)

@@ -139,14 +139,16 @@ namespace EltaVex
 
         /// <summary>
         /// 为指定年份填充月份下拉框。
-        /// 最大年(max_year)：1-max_month月，其余年份：1-12月
+        /// 最大年(max_year)：1-max_month月，其余年份：1-12月；保留原选中的月份（超出范围时选最后一个月）
         /// </summary>
         private static void PopulateMonths(ComboBox monthCbo, int year)
         {
+            int selected = monthCbo.SelectedIndex;
             monthCbo.Items.Clear();
             int maxM = year == Era5MaxDate.Year ? Era5MaxDate.Month : 12;
             for (int m = 1; m <= maxM; m++)
                 monthCbo.Items.Add(m.ToString("D2") + "月");
+            monthCbo.SelectedIndex = Math.Min(selected, monthCbo.Items.Count - 1);
         }
 
         /// <summary>

@@ -18,7 +18,14 @@ namespace EltaVex
         public static void Register(Application app)
         {
             app.SheetActivate += App_SheetActivate;
+            app.SheetDeactivate += App_SheetDeactivate;
             app.SheetSelectionChange += App_SheetSelectionChange;
+        }
+
+        /// <summary>离开工作表时清除其上的删除/新增按钮</summary>
+        private static void App_SheetDeactivate(object sh)
+        {
+            if (sh is Worksheet ws) ClearAllButtons(ws);
         }
 
         private static void App_SheetActivate(object sh)
@@ -108,15 +115,20 @@ namespace EltaVex
 
                         // ② 实际复制/插入
                         int lastCol = newD - 1;
-                        ws.Columns[lastCol].Copy();
-                        ws.Columns[lastCol].Insert();
-                        ws.Cells[3, lastCol].Value = "方阵类型";
+                        try
+                        {
+                            ws.Columns[lastCol].Copy();
+                            ws.Columns[lastCol].Insert();
+                            ws.Cells[3, lastCol].Value = "方阵类型";
 
-                        app.CutCopyMode = XlCutCopyMode.xlCopy;  // 告诉Excel用复制模式
-
-                        app.ScreenUpdating = oldScreen;
-                        app.Calculation = oldCalc;
-                        app.EnableEvents = oldEvent;
+                            app.CutCopyMode = XlCutCopyMode.xlCopy;  // 告诉Excel用复制模式
+                        }
+                        finally
+                        {   // 插入失败（如工作表受保护）也恢复
+                            app.ScreenUpdating = oldScreen;
+                            app.Calculation = oldCalc;
+                            app.EnableEvents = oldEvent;
+                        }
 
                         // ===== 用 Union 合并 =====
                         // 区域1：第4到5行
