@@ -114,7 +114,7 @@ namespace EltaVex
 			double eastOffset = 500000.0)
 		{
 			EllipsoidParams p = EllipsoidParams.FromEllipsoid(ellipsoid);
-			// 核心计算：得到 (东坐标, 北坐标)
+			// 得到 (东坐标, 北坐标)
 			var (X, Y) = JW2GK(lon, lat, centralMeridian, eastOffset, p);
 
 			// 中央子午线为3的整数倍时按3°带取带号，否则按6°带取带号
@@ -286,15 +286,15 @@ namespace EltaVex
 			double a3 = -0.3645833333333333 * K2 * K2 * K2 + 0.35888671875 * K2 * K2 * K2 * K2;
 			double a4 = 0.3076171875 * K2 * K2 * K2 * K2;
 
-			double COSBP2 = COSB * COSB * COSB;
-			double COSBP3 = COSBP2 * COSB * COSB;
-			double COSBP4 = COSBP3 * COSB * COSB;
+			double COSB3 = COSB * COSB * COSB;
+			double COSB5 = COSB3 * COSB * COSB;
+			double COSB7 = COSB5 * COSB * COSB;
 
-			double SmA = p.C * (a1 * Rad + SINB * (a1d * COSB + a2 * COSBP2 + a3 * COSBP3 + a4 * COSBP4));
+			double SmA = p.C * (a1 * Rad + SINB * (a1d * COSB + a2 * COSB3 + a3 * COSB5 + a4 * COSB7));
 
-			double SINB2 = Math.Tan(Rad);
+			double TANB = Math.Tan(Rad);
 			double Pn = K * COSB;
-			double SINB2P2 = SINB2 * SINB2;
+			double TANB2 = TANB * TANB;
 			double Pn2P2 = Pn * Pn;
 			double Pn2P4 = Pn2P2 * Pn2P2;
 
@@ -303,12 +303,12 @@ namespace EltaVex
 			double DL2P3 = DL2P2 * DL2;
 
 			double X = SmA + DL2 / 2.0 * V * SINB * COSB
-				   + DL2P2 / 24.0 * V * SINB * COSBP2 * (5.0 - SINB2P2 + 9.0 * Pn2P2 + 4.0 * Pn2P4)
-				   + DL2P3 / 720.0 * V * SINB * COSBP3 * (61.0 - 58.0 * SINB2P2 + SINB2P2 * SINB2P2);
+				   + DL2P2 / 24.0 * V * SINB * COSB3 * (5.0 - TANB2 + 9.0 * Pn2P2 + 4.0 * Pn2P4)
+				   + DL2P3 / 720.0 * V * SINB * COSB5 * (61.0 - 58.0 * TANB2 + TANB2 * TANB2);
 
 			double Y = DR0 * V * COSB
-				   + DL2 * DR0 / 6.0 * V * COSBP2 * (1.0 - SINB2P2 + Pn2P2)
-				   + DL2P2 * DR0 / 120.0 * V * COSBP3 * (5.0 - 18.0 * SINB2P2 + SINB2P2 * SINB2P2 + 14.0 * Pn2P2 - 58.0 * Pn2P2 * SINB2P2)
+				   + DL2 * DR0 / 6.0 * V * COSB3 * (1.0 - TANB2 + Pn2P2)
+				   + DL2P2 * DR0 / 120.0 * V * COSB5 * (5.0 - 18.0 * TANB2 + TANB2 * TANB2 + 14.0 * Pn2P2 - 58.0 * Pn2P2 * TANB2)
 				   + FE;
 
 			return (Y, X);  // (东坐标, 北坐标)
@@ -345,20 +345,20 @@ namespace EltaVex
 			double V = p.A * (1.0 - FL * FL) / Math.Pow(1.0 - FL * FL * SINB * SINB, 1.5);
 			double N = p.A / Math.Sqrt(1.0 - FL * FL * SINB * SINB);
 
-			double SINB2 = Math.Pow(Math.Tan(JZ2), 2.0);
+			double TANB2 = Math.Pow(Math.Tan(JZ2), 2.0);
 			double XX = (X - FE) / (B0 * N);
 			double FL1P2 = FL1 * FL1;
 			double FL1P2COS = FL1P2 * COSB * COSB;
 
 			// 解析纬度
 			double L = JZ2 - N * Math.Tan(JZ2) / V * (
-						   XX * XX / 2.0 - (5.0 + 3.0 * SINB2 + 10.0 * FL1P2COS - 9.0 * SINB2 * FL1P2COS - 4.0 * FL1P2COS * FL1P2COS - 9.0 * FL1P2) * XX * XX * XX * XX / 24.0
-						   + (61.0 + 90.0 * SINB2 + 45.0 * SINB2 * SINB2 - 256.0 * FL1P2 - 3.0 * FL1P2COS * FL1P2COS) * XX * XX * XX * XX * XX * XX / 720.0);
+						   XX * XX / 2.0 - (5.0 + 3.0 * TANB2 + 10.0 * FL1P2COS - 9.0 * TANB2 * FL1P2COS - 4.0 * FL1P2COS * FL1P2COS - 9.0 * FL1P2) * XX * XX * XX * XX / 24.0
+						   + (61.0 + 90.0 * TANB2 + 45.0 * TANB2 * TANB2 - 256.0 * FL1P2 - 3.0 * FL1P2COS * FL1P2COS) * XX * XX * XX * XX * XX * XX / 720.0);
 
 			// 解析经度
 			double l = (L0 * PI / 180.0) + 1.0 / COSB * (
-						   XX - (1.0 + 2.0 * SINB2 + FL1P2COS) * XX * XX * XX / 6.0
-						   + (5.0 - 2.0 * FL1P2COS + 28.0 * SINB2 - 3.0 * FL1P2COS * FL1P2COS + 8.0 * FL1P2 + 24.0 * SINB2 * SINB2) * XX * XX * XX * XX * XX / 120.0);
+						   XX - (1.0 + 2.0 * TANB2 + FL1P2COS) * XX * XX * XX / 6.0
+						   + (5.0 - 2.0 * FL1P2COS + 28.0 * TANB2 - 3.0 * FL1P2COS * FL1P2COS + 8.0 * FL1P2 + 24.0 * TANB2 * TANB2) * XX * XX * XX * XX * XX / 120.0);
 
 			return (L * 180.0 / PI, l * 180.0 / PI);
 		}

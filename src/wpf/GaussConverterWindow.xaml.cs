@@ -270,8 +270,8 @@ namespace EltaVex
                 centralMeridian = detectedZone * 3.0;
             }
 
-            var (lon, lat) = GaussConverter.ReversePlain(rawX, x, SelectedEllipsoid, centralMeridian, EastOffset);
-            sb.AppendLine($"{lat:F8},\t{lon:F8}");
+            var (lat, lon) = GaussConverter.ReversePlain(rawX, x, SelectedEllipsoid, centralMeridian, EastOffset);
+            sb.AppendLine($"{lon:F8},\t{lat:F8}");
         }
 
         // =====================================================================
