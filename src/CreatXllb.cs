@@ -26,7 +26,6 @@ namespace EltaVex
             try
             {
                 app = ws.Application;
-                var oldScreenUpdating = app.ScreenUpdating;
                 app.ScreenUpdating = false;
                 app.Calculation = XlCalculation.xlCalculationManual;
 
@@ -71,20 +70,20 @@ namespace EltaVex
                         string cell = Convert.ToString(values[row, col]).Trim();
                         if (cell == "-")
                         {
-                            string beginGym = Convert.ToString(values[row, col - 1]).Trim();
-                            string endGym = Convert.ToString(values[row, col + 1]).Trim();
-                            sites[index, 0] = $"J{beginGym}-{endGym}";
-                            sites[index, 1] = beginGym;
-                            sites[index, 2] = endGym;
+                            string startNode = Convert.ToString(values[row, col - 1]).Trim();
+                            string endNode = Convert.ToString(values[row, col + 1]).Trim();
+                            sites[index, 0] = $"J{startNode}-{endNode}";
+                            sites[index, 1] = startNode;
+                            sites[index, 2] = endNode;
                             index++;
                         }
                         else if (cell == "|")
                         {
-                            string beginGym = Convert.ToString(values[row - 1, col]).Trim();
-                            string endGym = Convert.ToString(values[row + 1, col]).Trim();
-                            sites[index, 0] = $"J{beginGym}-{endGym}";
-                            sites[index, 1] = beginGym;
-                            sites[index, 2] = endGym;
+                            string startNode = Convert.ToString(values[row - 1, col]).Trim();
+                            string endNode = Convert.ToString(values[row + 1, col]).Trim();
+                            sites[index, 0] = $"J{startNode}-{endNode}";
+                            sites[index, 1] = startNode;
+                            sites[index, 2] = endNode;
                             index++;
                         }
                     }
@@ -123,7 +122,7 @@ namespace EltaVex
                 bool wasProtected = ws.ProtectContents;
                 if (wasProtected)
                 {
-                    try { ((Worksheet)ws).Unprotect(ShtPassword); } catch { }
+                    try { ws.Unprotect(ShtPassword); } catch { }
                 }
 
                 // ========== 最后一行 ==========
@@ -182,7 +181,7 @@ namespace EltaVex
                 {
                     try
                     {
-                        ((Worksheet)ws).Protect(
+                        ws.Protect(
                             ShtPassword,
                             true, true, // DrawingObjects, Contents
                             true        // Scenarios

@@ -217,7 +217,6 @@ namespace EltaVex
                     return; // 静默返回，不弹窗
                 }
 
-                // 4. 核心逻辑
                 TemplateHelper.CopyTemplateSheet(templateName);
             }
             catch (Exception ex)
@@ -242,13 +241,12 @@ namespace EltaVex
             try
             {
                 Excel.Application app = Globals.ThisAddIn.Application;
-                bool screenUpdating = app.ScreenUpdating;
                 app.ScreenUpdating = false;
 
                 Excel.Workbook wb = app.ActiveWorkbook;
                 if (wb == null) return;
 
-                // ✅ 一次性传入所有模板名
+                // 一次性传入所有模板名
                 var templateNames = TemplateHelper.GetCachedTemplateNames();
                 hideOrClean.DeleteAllTemplateSheets(wb, templateNames);
             }
@@ -269,7 +267,6 @@ namespace EltaVex
             try
             {
                 Excel.Application app = Globals.ThisAddIn.Application;
-                bool screenUpdating = app.ScreenUpdating;
                 app.ScreenUpdating = false;
 
                 Excel.Workbook wb = app.ActiveWorkbook;
@@ -358,14 +355,14 @@ namespace EltaVex
 
             try
             {
-                var (W, D) = WtgCurvePickerWindow.Pick();
-                if (W == null || D == null)
+                var (turbine, group) = WtgCurvePickerWindow.Pick();
+                if (turbine == null || group == null)
                 {
                     ExcelStatusBar.Show("已取消选择", 5000);
                     return;
                 }
 
-                WtgCurveWriter.WriteToSheet(W, D);
+                WtgCurveWriter.WriteToSheet(turbine, group);
                 ExcelStatusBar.Show("✅ 风机功率曲线导入完成！", 5000);
             }
             catch (Exception ex)

@@ -19,7 +19,7 @@ namespace EltaVex
                 Microsoft.Office.Interop.Excel.Application app = Globals.ThisAddIn.Application;
                 app.StatusBar = message;
 
-                // ✅ 捕获app到局部变量（闭包生效）
+                // 捕获app到局部变量（闭包生效）
                 var autoTimer = new System.Threading.Timer(state =>
                 {
                     try { app.StatusBar = false; }

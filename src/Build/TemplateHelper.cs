@@ -19,8 +19,8 @@ namespace EltaVex
         {
             try
             {
-                Uri utter = new Uri(Assembly.GetExecutingAssembly().CodeBase);
-                return Path.GetDirectoryName(utter.LocalPath);
+                Uri uri = new Uri(Assembly.GetExecutingAssembly().CodeBase);
+                return Path.GetDirectoryName(uri.LocalPath);
             }
             catch
             {
