@@ -190,8 +190,8 @@ namespace EltaVex
 
         private void WriteMonthRow(Microsoft.Office.Interop.Excel.Worksheet ws, int row, Dictionary<int, Dictionary<int, List<double>>> allData, List<int> targetYears)
         {
-            var monthTemp = new Dictionary<int, List<double>>();
-            for (int i = 1; i <= 12; i++) monthTemp[i] = new List<double>();
+            var monthSpeeds = new Dictionary<int, List<double>>();
+            for (int i = 1; i <= 12; i++) monthSpeeds[i] = new List<double>();
 
             foreach (int year in targetYears)
             {
@@ -200,14 +200,14 @@ namespace EltaVex
                 {
                     int month = kv.Key;
                     if (month >= 1 && month <= 12)
-                        monthTemp[month].AddRange(kv.Value);
+                        monthSpeeds[month].AddRange(kv.Value);
                 }
             }
 
             int colIdx = 12;
             for (int m = 1; m <= 12; m++)
             {
-                double avg = monthTemp[m].Any() ? monthTemp[m].Average() : 0;
+                double avg = monthSpeeds[m].Any() ? monthSpeeds[m].Average() : 0;
                 ws.Cells[row, colIdx] = Math.Round(avg, 3);
                 colIdx++;
             }

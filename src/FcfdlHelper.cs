@@ -72,9 +72,9 @@ namespace EltaVex
 
             try
             {
-                string a2 = ws.Cells[1, 1].Value?.ToString()?.Trim() ?? "";
-                string b2 = ws.Cells[1, 2].Value?.ToString()?.Trim() ?? "";
-                _isEnabled = (a2 == "风机编号" && b2 == "风机型号");
+                string a1 = ws.Cells[1, 1].Value?.ToString()?.Trim() ?? "";
+                string b1 = ws.Cells[1, 2].Value?.ToString()?.Trim() ?? "";
+                _isEnabled = (a1 == "风机编号" && b1 == "风机型号");
             }
             catch { _isEnabled = false; }
 

@@ -39,9 +39,9 @@ namespace EltaVex
 
             try
             {
-                string a1 = (ws.Cells[5, 4].Value?.ToString().Trim() ?? "");  // D5
+                string d5 = (ws.Cells[5, 4].Value?.ToString().Trim() ?? "");  // D5
                 string d8 = (ws.Cells[8, 4].Value?.ToString().Trim() ?? "");  // D8
-                _isEnabled = (a1 == "组件数量" && d8 == "方阵数量");
+                _isEnabled = (d5 == "组件数量" && d8 == "方阵数量");
             }
             catch
             {
@@ -103,8 +103,8 @@ namespace EltaVex
                 // ===== 新增逻辑 =====
                 if (isAddNewClick)
                 {
-                    int newD = GetDCCapacityColumn(ws);
-                    if (newD > 1)
+                    int dcCapacityCol = GetDCCapacityColumn(ws);
+                    if (dcCapacityCol > 1)
                     {   // ① 锁屏 & 静默
                         bool oldScreen = app.ScreenUpdating;
                         XlCalculation oldCalc = app.Calculation;
@@ -114,7 +114,7 @@ namespace EltaVex
                         app.EnableEvents = false;
 
                         // ② 实际复制/插入
-                        int lastCol = newD - 1;
+                        int lastCol = dcCapacityCol - 1;
                         try
                         {
                             ws.Columns[lastCol].Copy();
@@ -153,7 +153,7 @@ namespace EltaVex
                 else
                 {
                     // 其他单元格：按当前容量重新显示按钮
-                    int currentDCCapacityCol = GetDCCapacityColumn(ws);  // ← 只调用1次！
+                    int currentDCCapacityCol = GetDCCapacityColumn(ws);
                     const int START_COL_TEMPLATE = 7;
                     int lastTemplateCol = currentDCCapacityCol - 1;
 
@@ -171,7 +171,7 @@ namespace EltaVex
             catch { }
         }
 
-        #region 简化的直流侧容量列查找
+        #region 直流侧容量列查找
         private static int GetDCCapacityColumn(Worksheet ws)
         {
             try
@@ -246,7 +246,7 @@ namespace EltaVex
         }
         #endregion
 
-        #region 简化的同区域高效查找
+        #region 同区域高效查找
         private static int GetRealLastDataColumn(Worksheet ws, int row)
         {
             try

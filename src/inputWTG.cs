@@ -49,8 +49,8 @@ namespace EltaVex
 
                         for (int i = 0; i < perfTables.Count; i++)
                         {
-                            string airDensiy = perfTables[i].Groups[1].Value;
-                            win.AddItem($"空气密度：{airDensiy} kg/m³");
+                            string airDensity = perfTables[i].Groups[1].Value;
+                            win.AddItem($"空气密度：{airDensity} kg/m³");
                         }
                         if (win.ShowDialog() == true)
                             selectedIndex = win.SelectedIndex;

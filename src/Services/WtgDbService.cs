@@ -454,10 +454,10 @@ namespace EltaVex
                                     cmd.Parameters.Add("@ws", System.Data.DbType.Double);
                                     cmd.Parameters.Add("@pwr", System.Data.DbType.Double);
                                     cmd.Transaction = transaction;
-                                    foreach (Match pm2 in powerMatches)
+                                    foreach (Match powerPoint in powerMatches)
                                     {
-                                        cmd.Parameters["@ws"].Value = ParseDouble(pm2.Groups[1].Value);
-                                        cmd.Parameters["@pwr"].Value = ParseDouble(pm2.Groups[2].Value);
+                                        cmd.Parameters["@ws"].Value = ParseDouble(powerPoint.Groups[1].Value);
+                                        cmd.Parameters["@pwr"].Value = ParseDouble(powerPoint.Groups[2].Value);
                                         cmd.ExecuteNonQuery();
                                     }
                                 }
@@ -475,10 +475,10 @@ namespace EltaVex
                                     cmd.Parameters.Add("@ws", System.Data.DbType.Double);
                                     cmd.Parameters.Add("@thr", System.Data.DbType.Double);
                                     cmd.Transaction = transaction;
-                                    foreach (Match tm in thrustMatches)
+                                    foreach (Match thrustPoint in thrustMatches)
                                     {
-                                        cmd.Parameters["@ws"].Value = ParseDouble(tm.Groups[1].Value);
-                                        cmd.Parameters["@thr"].Value = ParseDouble(tm.Groups[2].Value);
+                                        cmd.Parameters["@ws"].Value = ParseDouble(thrustPoint.Groups[1].Value);
+                                        cmd.Parameters["@thr"].Value = ParseDouble(thrustPoint.Groups[2].Value);
                                         cmd.ExecuteNonQuery();
                                     }
                                 }
