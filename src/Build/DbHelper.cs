@@ -6,7 +6,7 @@ namespace EltaVex
 {
     public static class DbHelper
     {
-        // 本地数据库目录：%LocalAppData%\ETools\
+        // 本地数据库目录：%LocalAppData%\EltaVex\
         private static readonly string _localAppDataDir = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "EltaVex"

@@ -42,6 +42,6 @@ namespace EltaVex
     public class CurvePoint
     {
         public double WindSpeed { get; set; }       // m/s
-        public double Value { get; set; }           // kW 或 kN
+        public double Value { get; set; }           // W 或 推力系数
     }
 }

@@ -10,7 +10,7 @@ using System.Windows;
 namespace EltaVex
 {
     /// <summary>
-    /// 风塔数据下载服务
+    /// ERA5 数据下载服务
     /// </summary>
     public class ERA5Downloader : IDisposable
     {
