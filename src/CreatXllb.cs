@@ -41,7 +41,7 @@ namespace EltaVex
                 int rows = values.GetLength(0);
                 int cols = values.GetLength(1);
 
-                long cou = 0;
+                long lineCount = 0;
                 // ========== 找连接符 ==========
                 for (int r = 1; r <= rows; r++)
                 {
@@ -49,17 +49,17 @@ namespace EltaVex
                     {
                         string text = Convert.ToString(values[r, c]).Trim();
                         if (text == "-" || text == "|")
-                            cou++;
+                            lineCount++;
                     }
                 }
 
-                if (cou == 0)
+                if (lineCount == 0)
                 {
                     MessageBox.Show("需要完成拓扑图！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
                 }
 
-                string[,] sites = new string[cou, 4];
+                string[,] sites = new string[lineCount, 4];
                 int index = 0;
 
                 // ========== 扫描水平与垂直连接 ==========
@@ -90,7 +90,7 @@ namespace EltaVex
                 }
 
                 // ========== 关联设备集合 ==========
-                for (int i = 0; i < cou; i++)
+                for (int i = 0; i < lineCount; i++)
                 {
                     var related = new HashSet<string>();
                     string firstEnd = sites[i, 2];
@@ -103,7 +103,7 @@ namespace EltaVex
                         added = false;
                         foreach (string node in new List<string>(related))
                         {
-                            for (int j = 0; j < cou; j++)
+                            for (int j = 0; j < lineCount; j++)
                             {
                                 if (j != i && sites[j, 1] == node)
                                 {
@@ -145,31 +145,31 @@ namespace EltaVex
                 outHeader = ws.Range["AB1:AE1"];
                 outHeader.Value = new string[] { "线路编号", "起点", "终点", "关联设备集合" };
 
-                if (cou > 0)
+                if (lineCount > 0)
                 {
-                    outputRange = ws.Range["AB2"].Resize[cou, 4];
+                    outputRange = ws.Range["AB2"].Resize[lineCount, 4];
                     outputRange.Value = sites;
                 }
 
                 // ========== 公式填充 ==========
-                int newRows = 2 + (int)cou - 1;
-                if (newRows >= 3)
+                int lastOutputRow = 2 + (int)lineCount - 1;
+                if (lastOutputRow >= 3)
                 {
                     Range sourceRange = ws.Range["AF2:AH2"];
-                    Range destinationRange = ws.Range[$"AF2:AH{newRows}"];
+                    Range destinationRange = ws.Range[$"AF2:AH{lastOutputRow}"];
                     sourceRange.AutoFill(destinationRange, XlAutoFillType.xlFillDefault);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(sourceRange);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(destinationRange);
                 }
 
                 // ========== 格式化 ==========
-                allRange = ws.Range[$"AB1:AH{newRows}"];
+                allRange = ws.Range[$"AB1:AH{lastOutputRow}"];
                 allRange.Font.Name = "微软雅黑";
                 allRange.Font.Size = 10;
                 allRange.HorizontalAlignment = XlHAlign.xlHAlignCenter;
                 allRange.VerticalAlignment = XlVAlign.xlVAlignCenter;
                 allRange.Borders.LineStyle = XlLineStyle.xlContinuous;
-                fillRange = ws.Range[$"AG2:AG{newRows}"];
+                fillRange = ws.Range[$"AG2:AG{lastOutputRow}"];
                 fillRange.NumberFormat = "0.00";
 
                 // ========== 列宽调整 ==========
