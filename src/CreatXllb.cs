@@ -22,10 +22,14 @@ namespace EltaVex
             Range allRange = null;
             Range fillRange = null;
             Microsoft.Office.Interop.Excel.Application app = null;
+            bool oldScreenUpdating = true;
+            XlCalculation oldCalculation = XlCalculation.xlCalculationAutomatic;
 
             try
             {
                 app = ws.Application;
+                oldScreenUpdating = app.ScreenUpdating;
+                oldCalculation = app.Calculation;
                 app.ScreenUpdating = false;
                 app.Calculation = XlCalculation.xlCalculationManual;
 
@@ -187,7 +191,11 @@ namespace EltaVex
                             true        // Scenarios
                         );
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        ExcelStatusBar.Show($"❌恢复工作表保护失败：{ex.Message}", 5000);
+                        return;
+                    }
                 }
 
                 ExcelStatusBar.Show("✅完成！", 5000);
@@ -200,8 +208,8 @@ namespace EltaVex
             {
                 if (app != null)
                 {
-                    app.ScreenUpdating = true;
-                    app.Calculation = XlCalculation.xlCalculationAutomatic;
+                    app.ScreenUpdating = oldScreenUpdating;
+                    app.Calculation = oldCalculation;
                 }
 
                 if (dataRange != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(dataRange);

@@ -238,6 +238,7 @@ namespace EltaVex
         #region 清空功能表按钮
         private void btnClean_Click(object sender, RibbonControlEventArgs e)
         {
+            bool screenUpdating = Globals.ThisAddIn.Application.ScreenUpdating;
             try
             {
                 Excel.Application app = Globals.ThisAddIn.Application;
@@ -256,7 +257,7 @@ namespace EltaVex
             }
             finally
             {
-                Globals.ThisAddIn.Application.ScreenUpdating = true;
+                Globals.ThisAddIn.Application.ScreenUpdating = screenUpdating;
             }
         }
         #endregion
@@ -264,6 +265,7 @@ namespace EltaVex
         #region 关闭功能表按钮
         private void btnClose_Click(object sender, RibbonControlEventArgs e)
         {
+            bool screenUpdating = Globals.ThisAddIn.Application.ScreenUpdating;
             try
             {
                 Excel.Application app = Globals.ThisAddIn.Application;
@@ -281,7 +283,7 @@ namespace EltaVex
             }
             finally
             {
-                Globals.ThisAddIn.Application.ScreenUpdating = true;
+                Globals.ThisAddIn.Application.ScreenUpdating = screenUpdating;
             }
         }
 

@@ -7,6 +7,9 @@ namespace EltaVex
     /// </summary>
     public static class ExcelStatusBar
     {
+        // 保持计时器引用，避免到时前被垃圾回收而不再清除提示
+        private static System.Threading.Timer _autoTimer;
+
         /// <summary>
         /// 显示状态栏提示（自动隐藏）
         /// </summary>
@@ -25,6 +28,7 @@ namespace EltaVex
                     try { app.StatusBar = false; }
                     catch { }
                 }, null, delayMs, System.Threading.Timeout.Infinite);
+                _autoTimer = autoTimer;
             }
             catch { }
         }

@@ -206,6 +206,14 @@ namespace EltaVex
                 string validationList = string.Join(",", _cachedModelNames);
                 ExcelInterop.Range bColumn = ws.Range[ws.Cells[2, 2], ws.Cells[500, 2]];
 
+                // 逗号列表超过 Excel 的 255 字符上限时，型号写入隐藏的 Z 列，下拉列表引用该区域
+                if (validationList.Length > 255)
+                {
+                    for (int i = 0; i < _cachedModelNames.Count; i++) ws.Cells[i + 1, 26].Value = _cachedModelNames[i];
+                    ws.Columns[26].Hidden = true;
+                    validationList = $"=$Z$1:$Z${_cachedModelNames.Count}";
+                }
+
                 bColumn.Validation.Delete();
                 bColumn.Validation.Add(
                     ExcelInterop.XlDVType.xlValidateList,

@@ -76,7 +76,7 @@ namespace EltaVex
 
                 int targetRow = Target.Row;
                 int targetCol = Target.Column;
-                if (targetRow != 1)
+                if (targetRow != 1 && !(targetRow == 3 && targetCol == _addNewButtonCol))
                 {
                     _lastRow = targetRow;
                     _lastCol = targetCol;
@@ -230,6 +230,7 @@ namespace EltaVex
                     var btnA = ws.Cells[1, _lastDeleteCol];
                     btnA.ClearContents();
                     btnA.Interior.ColorIndex = XlColorIndex.xlColorIndexNone;
+                    btnA.Font.ColorIndex = XlColorIndex.xlColorIndexAutomatic;
                     btnA.Font.Bold = false;
                 }
 

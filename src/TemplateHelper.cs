@@ -14,6 +14,7 @@ namespace EltaVex
         private static readonly string _configFile = Path.Combine(
             GetRealInstallDirectory(), "wsname.ini");
         private static Excel.Workbook _templateWorkbook = null;
+        private static string _templateTempPath = null;
 
         private static string GetRealInstallDirectory()
         {
@@ -108,7 +109,8 @@ namespace EltaVex
                     _templateWorkbook = app.Workbooks.Open(tempPath,
                         AddToMru: false, ReadOnly: true, UpdateLinks: false,
                         Notify: false, Editable: false);
-                    File.Delete(tempPath);
+                    // 打开期间文件被占用，关闭模板工作簿后再删除
+                    _templateTempPath = tempPath;
 
                     foreach (Excel.Window w in _templateWorkbook.Windows)
                         w.Visible = false;
@@ -193,6 +195,7 @@ namespace EltaVex
                     // 显式释放 COM 对象，确保后续保存不卡顿
                     Marshal.ReleaseComObject(_templateWorkbook);
                     _templateWorkbook = null;
+                    File.Delete(_templateTempPath);
                 }
             }
             catch { }

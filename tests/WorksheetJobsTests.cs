@@ -95,7 +95,9 @@ namespace EltaVex.Tests
         {
             Ribbon.kqmd.PerformClick();
             Ribbon.sBtnZcd.PerformClick();
+            App.ScreenUpdating = false;   // 之前关闭的屏幕刷新应恢复为关闭
             Ribbon.btnClose.PerformClick();
+            Assert.False(App.ScreenUpdating);
             Assert.False(Visible("空气密度"));
             Assert.False(Visible("中尺度"));
             Assert.True(Visible("Sheet1"));
@@ -115,8 +117,10 @@ namespace EltaVex.Tests
             Assert.Equal(new[] { "Sheet1", "空气密度", "年变化" }, SheetNames());
 
             AddInHost.AnswerMessageBox(WinForms.DialogResult.Yes);
+            App.ScreenUpdating = false;
             Ribbon.btnClean.PerformClick();
             Assert.Equal(new[] { "Sheet1" }, SheetNames());
+            Assert.False(App.ScreenUpdating);
         }
 
         #endregion
@@ -277,8 +281,12 @@ namespace EltaVex.Tests
             ws.Range["C1:I1"].Value = new object[] { "升压站", "-", 1, "-", 2, "-", 3 };
             ws.Range["G2"].Value = "|";
             ws.Range["G3:I3"].Value = new object[] { 4, "-", 5 };
+            App.Calculation = Excel.XlCalculation.xlCalculationManual;   // 用户原有设置运行后恢复
+            App.ScreenUpdating = false;
 
             new CreatXllb().GenerateLineList(ws);
+            Assert.Equal(Excel.XlCalculation.xlCalculationManual, App.Calculation);
+            Assert.False(App.ScreenUpdating);
 
             Assert.Equal(new object[] { "线路编号", "起点", "终点", "关联设备集合" }, new[] { "AB1", "AC1", "AD1", "AE1" }.Select(c => V(ws, c)));
             // 按列扫描：D1、F1、G2、H1、H3
@@ -351,6 +359,15 @@ namespace EltaVex.Tests
 
             ws.Range["E2"].Value = 1.225;
             Assert.Equal(Aep(1e6, 2, 7), D(ws, "F2"), Aep(1e6, 2, 7) * 0.003);
+
+            // 型号列表超过 255 字符：写入隐藏的 Z 列，下拉列表引用该区域
+            for (int i = 0; i < 3; i++) WtgDbService.AddTurbine(model + new string('X', 90) + i, 2, 90, 121, 3, 25);
+            FcfdlHelper.MarkCacheDirty();
+            FcfdlHelper.RefreshCurrentSheet();
+            var names = Enumerable.Range(1, 500).Select(r => V(ws, "Z" + r)).TakeWhile(v => v != null).ToList();
+            Assert.Equal($"=$Z$1:$Z${names.Count}", ws.Range["B2"].Validation.Formula1);
+            Assert.Contains(model + new string('X', 90) + 2, names);
+            Assert.True((bool)ws.Columns[26].Hidden);
         }
 
         #endregion
@@ -368,6 +385,10 @@ namespace EltaVex.Tests
             ws.Range["G3"].Select();
             Assert.Equal("删除", V(ws, "G1"));
             Assert.Equal("新增类型", V(ws, "H3"));
+            ws.Range["A5"].Select();   // 移开：按钮清除，字体恢复自动颜色
+            Assert.Null(V(ws, "G1"));
+            Assert.NotEqual(Excel.XlRgbColor.rgbWhite, ws.Range["G1"].Font.Color);
+            ws.Range["G3"].Select();
 
             ws.Range["H3"].Select();   // 新增：复制 G 列插入其前，清空输入行
             Assert.Equal("方阵类型", V(ws, "G3"));
@@ -377,16 +398,16 @@ namespace EltaVex.Tests
             Assert.Equal(580, D(ws, "H4"));
             Assert.NotNull(V(ws, "G6"));
             Assert.Equal("直流侧容量", V(ws, "I14"));
-            Assert.Equal("删除", V(ws, "H1"));   // 选区回到 H3，按钮随之显示
+            Assert.Equal("删除", V(ws, "G1"));   // 选区回到点击前的 G3，按钮随之显示
             Assert.Equal("新增类型", V(ws, "I3"));
-
-            ws.Range["H1"].Select();   // 删除 H 列
-            Assert.Equal("直流侧容量", V(ws, "H14"));
-            Assert.Null(V(ws, "H4"));
             Assert.Null(V(ws, "H1"));
-            Assert.Null(V(ws, "H3"));
-            Assert.Null(V(ws, "G1"));
+
+            ws.Range["G1"].Select();   // 删除新插入的 G 列
+            Assert.Equal("直流侧容量", V(ws, "H14"));
+            Assert.Equal(580, D(ws, "G4"));
             Assert.Equal("方阵类型", V(ws, "G3"));
+            Assert.Equal("删除", V(ws, "G1"));   // 选区仍在 G3
+            Assert.Equal("新增类型", V(ws, "H3"));
 
             ws.Protect();              // 受保护的表上插入列失败：事件、计算方式与屏幕刷新仍须恢复
             ws.Range["G3"].Select();

@@ -23,7 +23,7 @@ namespace Microsoft.Office.Interop.Excel
     public enum XlLineStyle { xlContinuous = 1, xlLineStyleNone = -4142 }
     public enum XlBorderWeight { xlThin = 2 }
     public enum XlRgbColor { rgbBlack = 0, rgbRed = 255, rgbLightGreen = 9498256, rgbWhite = 16777215 }
-    public enum XlColorIndex { xlColorIndexNone = -4142 }
+    public enum XlColorIndex { xlColorIndexNone = -4142, xlColorIndexAutomatic = -4105 }
     public enum XlDVType { xlValidateList = 3 }
     public enum XlDVAlertStyle { xlValidAlertStop = 1 }
 
@@ -618,6 +618,7 @@ namespace Microsoft.Office.Interop.Excel
         public object HorizontalAlignment { get => GetFormat("HorizontalAlignment"); set => SetFormat("HorizontalAlignment", value); }
         public object VerticalAlignment { get => GetFormat("VerticalAlignment"); set => SetFormat("VerticalAlignment", value); }
         public object RowHeight { get => GetFormat("RowHeight"); set => SetFormat("RowHeight", value); }
+        public object Hidden { get => GetFormat("Hidden") ?? false; set => SetFormat("Hidden", value); }
         public Font Font => new Font(this);
         public Interior Interior => new Interior(this);
         public Borders Borders => new Borders(this);
@@ -634,6 +635,8 @@ namespace Microsoft.Office.Interop.Excel
         public object Size { get => _r.GetFormat("Font.Size"); set => _r.SetFormat("Font.Size", value); }
         public object Bold { get => _r.GetFormat("Font.Bold") ?? false; set => _r.SetFormat("Font.Bold", value); }
         public object Color { get => _r.GetFormat("Font.Color"); set => _r.SetFormat("Font.Color", value); }
+        /// <summary>设为 xlColorIndexAutomatic 即恢复自动字体颜色</summary>
+        public object ColorIndex { get => _r.GetFormat("Font.ColorIndex"); set { _r.SetFormat("Font.ColorIndex", value); _r.SetFormat("Font.Color", null); } }
     }
 
     public class Interior
@@ -663,6 +666,9 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Add(XlDVType Type, object AlertStyle = null, object Operator = null, object Formula1 = null, object Formula2 = null)
         {
+            // 与 Excel 相同：逗号分隔的列表最长 255 个字符
+            string f1 = Convert.ToString(Formula1);
+            if (!f1.StartsWith("=") && f1.Length > 255) throw new COMException("应用程序定义或对象定义错误");
             foreach (var a in _r.Areas)
                 for (int r = a.R1; r <= a.R2; r++)
                     for (int c = a.C1; c <= a.C2; c++) _r.Worksheet.ValidationLists[(r, c)] = Convert.ToString(Formula1);
