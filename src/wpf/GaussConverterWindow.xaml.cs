@@ -173,7 +173,7 @@ namespace EltaVex
                         }
                         else
                         {
-                            AppendReverseResult(sb, p1, p2);
+                            if (!AppendReverseResult(sb, p1, p2)) { errCount++; continue; }
                         }
                         okCount++;
                     }
@@ -231,25 +231,26 @@ namespace EltaVex
         /// <para>  - 有带号: Y=19500000.015 或 Y=11374611.703（8位整数，前2位=带号）</para>
         /// <para>  - 无带号: Y=500000.015 或 Y=374611.703（6位整数），使用输入的中央子午线</para>
         /// </summary>
-        private void AppendReverseResult(StringBuilder sb, double y, double x)
+        /// <returns>格式错误（已写入错误行）时为 false</returns>
+        private bool AppendReverseResult(StringBuilder sb, double y, double x)
         {
             // 校验格式：Y整数位 = 6(无带号)或8(含带号前缀), X整数位 = 7
             if (y <= 0)
             {
                 sb.AppendLine($"[错误] Y={y} 应为正数");
-                return;
+                return false;
             }
             if (x <= 0)
             {
                 sb.AppendLine($"[错误] X={x} 应为正数");
-                return;
+                return false;
             }
 
             string xInt = ((long)x).ToString();
             if (xInt.Length != 7)
             {
                 sb.AppendLine($"[错误] X={x} 整数部分为{xInt.Length}位，应为7位");
-                return;
+                return false;
             }
 
             string yInt = ((long)y).ToString();
@@ -257,7 +258,7 @@ namespace EltaVex
             if (yLen != 6 && yLen != 8)
             {
                 sb.AppendLine($"[错误] Y={y} 整数部分为{yLen}位，应为6位（不含带号）或8位（含带号）");
-                return;
+                return false;
             }
 
             double rawX = y;         // 反算公式坐标的东坐标
@@ -272,6 +273,7 @@ namespace EltaVex
 
             var (lat, lon) = GaussConverter.ReversePlain(rawX, x, SelectedEllipsoid, centralMeridian, EastOffset);
             sb.AppendLine($"{lon:F8},\t{lat:F8}");
+            return true;
         }
 
         // =====================================================================
