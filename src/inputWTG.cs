@@ -54,6 +54,7 @@ namespace EltaVex
                         }
                         if (win.ShowDialog() == true)
                             selectedIndex = win.SelectedIndex;
+                        win.Dispatcher.InvokeShutdown();
                     });
                     // 3. 必须设置 STA 模式
                     thread.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -124,7 +125,7 @@ namespace EltaVex
         private static double ParseDouble(string s)
         {
             double v;
-            return double.TryParse(s, out v) ? v : 0;
+            return double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : 0;   // wtg 文件用点号作小数点
         }
 
         private static void SetFormat(Worksheet ws) 

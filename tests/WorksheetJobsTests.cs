@@ -238,6 +238,14 @@ namespace EltaVex.Tests
             Assert.StartsWith("=IF(F7>0,", (string)V(ws, "I7"));
             Assert.Equal("=IF(J6>0,8760*K6*J6/1000000,0)", V(ws, "L6"));
             Assert.Null(V(ws, "J7"));
+
+            // 逗号作小数点的区域设置下再导入：额定功率 2.0E+6 W 仍为 2 MW
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { dlg = AddInHost.AnswerOpenFileDialog(path); inputWTG.ImportWTG(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.True(dlg.Result);
+            Assert.Equal(2, D(ws, "C4"));
         }
 
         [Fact]

@@ -84,6 +84,17 @@ namespace EltaVex.Tests
             Assert.Equal(new[] { (3.0, 110000.0), (4.0, 220000.0), (5.0, 330000.0), (6.0, 440000.0) }, Pts(groups[1].PowerCurve));
             Assert.Equal(122500, groups[0].PowerCurve[0].Value, 6);
             Assert.Equal(new[] { (3.0, 0.87), (4.0, 0.86), (5.0, 0.85), (6.0, 0.84) }, Pts(groups[1].ThrustCurve));
+
+            // 逗号作小数点的区域设置下导入：文件中的点号数值照常读出
+            string path = WriteWtg(NewModel(), 1.225, 1.1);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { id = WtgDbService.ImportFromWtgFile(path); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal(3.6, WtgDbService.GetTurbine(id).RatedPower);
+            groups = WtgDbService.GetDensityGroupsWithCurves(id);
+            Assert.Equal(new[] { 1.225, 1.1 }, groups.Select(g => g.Density));
+            Assert.Equal(new[] { (3.0, 0.87), (4.0, 0.86), (5.0, 0.85), (6.0, 0.84) }, Pts(groups[1].ThrustCurve));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace EltaVex
@@ -281,14 +282,16 @@ namespace EltaVex
         {
             using (var conn = DbHelper.CreateConnection())
             {
+                var transaction = conn.BeginTransaction();   // 删除旧点与写入新点同一事务：写入失败时回滚保留旧点
                 using (var cmdDel = conn.CreateCommand())
                 {
                     cmdDel.CommandText = "DELETE FROM 功率曲线 WHERE 空气密度ID=@did";
                     cmdDel.Parameters.AddWithValue("@did", densityGroupId);
+                    cmdDel.Transaction = transaction;
                     cmdDel.ExecuteNonQuery();
                 }
-                if (points == null || points.Count == 0) return;
-                using (var transaction = conn.BeginTransaction())
+                if (points == null || points.Count == 0) { transaction.Commit(); return; }
+                using (transaction)
                 {
                     try
                     {
@@ -321,14 +324,16 @@ namespace EltaVex
         {
             using (var conn = DbHelper.CreateConnection())
             {
+                var transaction = conn.BeginTransaction();   // 删除旧点与写入新点同一事务：写入失败时回滚保留旧点
                 using (var cmdDel = conn.CreateCommand())
                 {
                     cmdDel.CommandText = "DELETE FROM 推力曲线 WHERE 空气密度ID=@did";
                     cmdDel.Parameters.AddWithValue("@did", densityGroupId);
+                    cmdDel.Transaction = transaction;
                     cmdDel.ExecuteNonQuery();
                 }
-                if (points == null || points.Count == 0) return;
-                using (var transaction = conn.BeginTransaction())
+                if (points == null || points.Count == 0) { transaction.Commit(); return; }
+                using (transaction)
                 {
                     try
                     {
@@ -409,7 +414,6 @@ namespace EltaVex
             {
                 if (!overwrite)
                     throw new Exception($"风机型号「{model}」已存在，是否覆盖？");
-                DeleteTurbine(existingId.Value);
             }
 
             int turbineId = AddTurbine(model, ratedPower, hubHeight, rotorDiameter, cutIn, cutOut);
@@ -489,11 +493,14 @@ namespace EltaVex
                     catch
                     {
                         transaction.Rollback();
+                        DeleteTurbine(turbineId);   // 导入失败：去掉无曲线的新风机，旧风机保留
                         throw;
                     }
                 }
             }
 
+            // 新风机导入成功后再删除被覆盖的旧风机
+            if (existingId.HasValue) DeleteTurbine(existingId.Value);
             return turbineId;
         }
 
@@ -510,7 +517,7 @@ namespace EltaVex
 
         private static double ParseDouble(string s)
         {
-            return double.TryParse(s, out double d) ? d : 0;
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : 0;   // wtg 文件用点号作小数点
         }
 
         #endregion
