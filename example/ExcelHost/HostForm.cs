@@ -25,7 +25,7 @@ namespace ExcelHost
         private readonly ComboBox _sheets = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 220 };
         private readonly Label _status = new Label { AutoSize = true, Padding = new Padding(8, 6, 0, 0) };
         private readonly Timer _refresh = new Timer { Interval = 300 };
-        private bool _syncing;
+        private bool _syncing, _selectPending;
 
         public HostForm(Excel.Application app)
         {
@@ -52,7 +52,7 @@ namespace ExcelHost
             _grid.RowPostPaint += (s, e) => TextRenderer.DrawText(e.Graphics, (e.RowIndex + 1).ToString(), _grid.Font,
                 new Point(e.RowBounds.Left + 8, e.RowBounds.Top + 4), SystemColors.ControlText);
             // 网格点击时选区会经过中间状态（新旧单元格同时选中）：等选区稳定后再交给替身，与 Excel 一次点击一次事件相同
-            _grid.SelectionChanged += (s, e) => BeginInvoke(new Action(SelectFromGrid));
+            _grid.SelectionChanged += (s, e) => { if (!_selectPending) { _selectPending = true; BeginInvoke(new Action(SelectFromGrid)); } };
             _sheets.SelectedIndexChanged += (s, e) =>
             {
                 if (_syncing || _sheets.SelectedItem == null) return;
@@ -144,6 +144,7 @@ namespace ExcelHost
         /// <summary>网格中的选区交给替身（引发 SheetSelectionChange）</summary>
         private void SelectFromGrid()
         {
+            _selectPending = false;
             if (_syncing || Sheet == null || _grid.SelectedCells.Count == 0) return;
             var cells = _grid.SelectedCells.Cast<DataGridViewCell>().ToList();
             int r1 = cells.Min(c => c.RowIndex) + 1, r2 = cells.Max(c => c.RowIndex) + 1;
