@@ -1,6 +1,7 @@
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -89,7 +90,7 @@ namespace EltaVex
                 {
                     if (line.StartsWith("Date/time"))
                     {
-                        string[] header = line.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] header = line.Split('\t');
                         for (int i = 0; i < header.Length; i++)
                         {
                             string colLower = header[i].Trim().ToLowerInvariant();
@@ -115,7 +116,7 @@ namespace EltaVex
                     continue;
                 }
 
-                string[] parts = line.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] parts = line.Split('\t');
                 if (parts.Length <= Math.Max(colDate, Math.Max(colDirection, colSpeed))) continue;
 
                 string dateStr = parts[colDate].Trim();
@@ -125,9 +126,9 @@ namespace EltaVex
                 int month = dt.Month;
 
                 // 风向在 0~360 且风速非负时，同时记录风速与风向
-                if (double.TryParse(parts[colDirection].Trim(), out double direction) &&
+                if (double.TryParse(parts[colDirection].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double direction) &&
                     !(direction < 0) && !(direction > 360) &&
-                    double.TryParse(parts[colSpeed].Trim(), out double speed) &&
+                    double.TryParse(parts[colSpeed].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double speed) &&
                     !(speed < 0))
                 {
                     if (!allData.ContainsKey(year)) allData[year] = new Dictionary<int, List<double>>();

@@ -87,6 +87,26 @@ namespace EltaVex.Tests
                 .Invoke(new ERA5(), new object[] { txt });
             Assert.Equal(60 * 24, parsed.Item2.Count);
             Assert.Equal(new[] { 736, 696, 8 }, parsed.Item1[2020].OrderBy(m => m.Key).Select(m => m.Value.Count));
+
+            // CSV 数据行有无法解析的字段（如空单元格）时报错，不悄悄跳过
+            string rawCsv = Path.ChangeExtension(txt, ".csv");
+            File.AppendAllText(rawCsv, "2020-03-01 00:00:00,,1.5,39.9042,116.4074\n");
+            Assert.Throws<InvalidDataException>(() => ERA5CsvParser.ParseCsv(rawCsv));
+
+            // 小数点为逗号的区域设置下 TXT 仍按固定格式写出并读入；原始 CSV 被占用时日志不称已保留
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (File.Open(rawCsv, FileMode.Open, FileAccess.Read, FileShare.None))
+                    await Download(new DateTime(2020, 1, 1), new DateTime(2020, 1, 1), txt);
+                Assert.Contains("Latitude : 39.904200", File.ReadAllLines(txt));
+                Assert.Equal(24, ((Tuple<Dictionary<int, Dictionary<int, List<double>>>, List<double>>)typeof(ERA5)
+                    .GetMethod("ParseFileWithDirection", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(new ERA5(), new object[] { txt })).Item2.Count);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Single(_log, l => l.Contains("原始 CSV 已保留"));
         }
 
         [Fact]

@@ -40,8 +40,9 @@ namespace EltaVex.Tests
         public void 导入ERA5数据_风向超出0至360或风速为负的记录不用_无有效记录时提示()
         {
             string path = Path.Combine(Path.GetTempPath(), "era5_bad_" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllText(path, "Date/time\tDirection_100m [°]\tSpeed_100m [m/s]\n" +
-                "2020-01-01 00:00:00\t361\t5\n2020-01-01 01:00:00\t-1\t5\n2020-01-01 02:00:00\t90\t-0.1\nnot a date\t90\t5\n", Encoding.UTF8);
+            File.WriteAllText(path, "Date/time\tDirection_100m [°]\tSpeed_100m [m/s]\tTemperature_100m [°C]\n" +
+                "2020-01-01 00:00:00\t361\t5\n2020-01-01 01:00:00\t-1\t5\n2020-01-01 02:00:00\t90\t-0.1\nnot a date\t90\t5\n" +
+                "2020-01-01 03:00:00\t\t5\t12\n", Encoding.UTF8);   // 末行缺风向：不得把风速、温度左移当作风向、风速
             try
             {
                 var dlg = AddInHost.AnswerOpenFileDialog(path);

@@ -52,7 +52,7 @@ namespace EltaVex
                         Direction100m = dir
                     });
                 }
-                catch { }
+                catch (Exception ex) { throw new InvalidDataException($"CSV 数据行无法解析: {line}", ex); }
             }
 
             return rows;
@@ -77,14 +77,14 @@ namespace EltaVex
 
             using (var writer = new StreamWriter(outputPath, false, System.Text.Encoding.UTF8))
             {
-                writer.WriteLine($"ERA5 data downloaded from CDS on {dt:yyyy-MM-dd HH:mm:ss}");
+                writer.WriteLine(FormattableString.Invariant($"ERA5 data downloaded from CDS on {dt:yyyy-MM-dd HH:mm:ss}"));
                 writer.WriteLine();
                 writer.WriteLine("Data set ERA5");
                 writer.WriteLine("Source: Copernicus Climate Data Store (CDS)");
                 writer.WriteLine("Provider: ECMWF");
                 writer.WriteLine($"UTC_offset: {utcOffset}");
-                writer.WriteLine($"Latitude : {latitude:F6}");
-                writer.WriteLine($"Longitude : {longitude:F6}");
+                writer.WriteLine(FormattableString.Invariant($"Latitude : {latitude:F6}"));
+                writer.WriteLine(FormattableString.Invariant($"Longitude : {longitude:F6}"));
                 writer.WriteLine();
                 writer.WriteLine("Date/time\tDirection_100m [°]\tSpeed_100m [m/s]");
 
@@ -92,9 +92,9 @@ namespace EltaVex
                 {
                     DateTime local = row.TimeUtc.AddHours(utcOffset);
                     writer.WriteLine(
-                        local.ToString("yyyy-MM-dd HH:mm:ss") + "\t" +
-                        row.Direction100m.ToString("F6") + "\t" +
-                        row.Speed100m.ToString("F6")
+                        local.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "\t" +
+                        row.Direction100m.ToString("F6", CultureInfo.InvariantCulture) + "\t" +
+                        row.Speed100m.ToString("F6", CultureInfo.InvariantCulture)
                     );
                 }
             }

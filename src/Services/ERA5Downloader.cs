@@ -88,9 +88,9 @@ namespace EltaVex
                 try
                 {
                     File.Copy(csvPath, rawCsvPath, overwrite: true);
+                    LogMessage($"原始 CSV 已保留: {rawCsvPath}");
                 }
-                catch { }
-                LogMessage($"原始 CSV 已保留: {rawCsvPath}");
+                catch (Exception ex) { LogMessage($"原始 CSV 未能保留: {ex.Message}"); }
 
                 // 打印前几行用于调试
                 try

@@ -37,7 +37,7 @@ namespace EltaVex
             try
             {
                 // 1) 指定 11001 = IE11 Edge 模式
-                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
                     @"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", true))
                 {
                     if (key == null) return;
@@ -48,7 +48,7 @@ namespace EltaVex
                 }
 
                 // 2) 禁用 LocalMachine 锁定（允许本地 about:blank + NavigateToString 正常工作）
-                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
                     @"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_LOCALMACHINE_LOCKDOWN", true))
                 {
                     if (key == null) return;
