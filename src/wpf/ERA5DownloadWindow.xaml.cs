@@ -373,7 +373,7 @@ namespace EltaVex
                 return;
             }
 
-            int utcOffset = 8; // 北京时间默认 UTC+8
+            int utcOffset = ChkUtcOffset.IsChecked == true ? 8 : 0; // 北京时间默认 UTC+8；不勾选时区转换则为 UTC
             if (ChkUtcOffset.IsChecked == true && CboUtcOffset.SelectedItem is System.Windows.Controls.ComboBoxItem offsetItem)
             {
                 int.TryParse(offsetItem.Tag?.ToString(), out utcOffset);
